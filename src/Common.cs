@@ -2,19 +2,14 @@ using System;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.Commands;
-using PELTELOR.ElreVia.Core.PlugIns;
-using PELTELOR.ElreVia.Core.Projects;
 using PELTELOR.ElreVia.Core.Objects;
-using PELTELOR.ElreVia.Core.Controls;
-using PELTELOR.ElreVia.Core.Help;
-using PELTELOR.ElreVia.Core.Dialog;
 using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.ResourceMgr;
-using PELTELOR.ElreVia.Views;
 using PELTELOR.ElreVia.DeviceObject;
 using PELTELOR.ElreVia.DeviceDatabase;
 using PELTELOR.ElreVia.EmbeddedRuntimeExtension;
 using PELTELOR.ElreVia.Utilities;
+using PELTELOR.ElreVia.EmbeddedRuntimeExtension.Data;
 
 namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension
 {

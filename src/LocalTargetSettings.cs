@@ -1,5 +1,4 @@
 using System;
-using PELTELOR.ElreVia.Core.Applications;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.TargetSettings;
 using PELTELOR.ElreVia.Utilities;

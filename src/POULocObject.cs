@@ -2,7 +2,6 @@ using System;
 using PELTELOR.ElreVia.Utilities;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.Core;
-using PELTELOR.ElreVia.Core.Applications;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation;

@@ -5,12 +5,8 @@ using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.Core.Objects;
-using PELTELOR.ElreVia.Core.Controls;
-using PELTELOR.ElreVia.Core.Help;
 using PELTELOR.ElreVia.Core.LanguageModel;
-using PELTELOR.ElreVia.Views;
 using PELTELOR.ElreVia.Utilities;
-using PELTELOR.ElreVia.Core.MessageStorage;
 using PELTELOR.ElreVia.EmbeddedRuntimeExtension.Data;
 using PELTELOR.ElreVia.LibManObject;
 

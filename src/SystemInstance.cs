@@ -1,19 +1,15 @@
 using PELTELOR.ElreVia.Core;
-using PELTELOR.ElreVia.Core.Applications;
 using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.Messages;
 using PELTELOR.ElreVia.Core.Objects;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.Utilities;
-using PELTELOR.ElreVia.Online;
-using PELTELOR.ElreVia.Core.OnlinePlugin;
 using PELTELOR.ElreVia.Core.Online;
 using PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation;
 using PELTELOR.ElreVia.Core.TargetSettings;
 using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.EmbeddedRuntimeExtension.Data;
-using PELTELOR.ElreVia.ObjectsWin;
 
 
 namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension

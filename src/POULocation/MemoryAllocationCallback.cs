@@ -10,13 +10,12 @@ using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.Core.TargetSettings;
 using PELTELOR.ElreVia.Core.Views;
 using PELTELOR.ElreVia.EmbeddedRuntimeExtension.Data;
-using PELTELOR.ElreVia.Core.MessageStorage;
-using PELTELOR.ElreVia.Core.PlugIns;
 using System.IO;
 using PELTELOR.ElreVia.DeviceObject;
 using PELTELOR.ElreVia.DeviceDatabase;
 using PELTELOR.ElreVia.ApplicationObject;
 using PELTELOR.ElreVia.ProjectInfoObject;
+using PELTELOR.ElreVia.Utilities;
 
 namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 {

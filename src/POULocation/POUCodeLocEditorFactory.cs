@@ -5,10 +5,8 @@ using PELTELOR.ElreVia.Controls;
 using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.LanguageModel;
-using PELTELOR.ElreVia.Core.MetaObjectServices;
 using PELTELOR.ElreVia.Core.Messages;
 using PELTELOR.ElreVia.Core.Objects;
-using PELTELOR.ElreVia.Core.Project;
 using PELTELOR.ElreVia.Core.Views;
 using PELTELOR.ElreVia.UndoManager;
 using PELTELOR.ElreVia.Utilities;
@@ -16,7 +14,6 @@ using System.Windows.Forms;
 using PELTELOR.ElreVia.Core.Components;
 using System.Drawing;
 using PELTELOR.ElreVia.EmbeddedRuntimeExtension.Data;
-using PELTELOR.ElreVia.LanguageModelUtilities;
 
 namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 {

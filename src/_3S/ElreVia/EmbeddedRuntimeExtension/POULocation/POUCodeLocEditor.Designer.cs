@@ -1,4 +1,4 @@
-namespace _3S.ElreVia.EmbeddedRuntimeExtension.POULocation
+namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 {
     partial class POUCodeLocEditor
     {
@@ -7,7 +7,7 @@ namespace _3S.ElreVia.EmbeddedRuntimeExtension.POULocation
         /// </summary>
         private System.ComponentModel.IContainer components = null;
 
-        private _3S.ElreVia.Controls.Controls.TreeTableView _treeTableView;
+        private PELTELOR.ElreVia.Controls.Controls.TreeTableView _treeTableView;
         private System.Windows.Forms.MenuStrip menuStrip1;
         private System.Windows.Forms.ToolStripMenuItem cleanActiveApplicationToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem generateCodeToolStripMenuItem;
@@ -35,7 +35,7 @@ namespace _3S.ElreVia.EmbeddedRuntimeExtension.POULocation
         {
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(POUCodeLocEditor));
-            this._treeTableView = new _3S.ElreVia.Controls.Controls.TreeTableView();
+            this._treeTableView = new PELTELOR.ElreVia.Controls.Controls.TreeTableView();
             this.menuStrip1 = new System.Windows.Forms.MenuStrip();
             this.cleanActiveApplicationToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.generateCodeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -83,7 +83,7 @@ namespace _3S.ElreVia.EmbeddedRuntimeExtension.POULocation
             // 
             // generateCodeToolStripMenuItem
             // 
-            this.generateCodeToolStripMenuItem.Image = global::_3S.ElreVia.EmbeddedRuntimeExtension.Resources.Build;
+            this.generateCodeToolStripMenuItem.Image = global::PELTELOR.ElreVia.EmbeddedRuntimeExtension.Resources.Build;
             this.generateCodeToolStripMenuItem.Name = "generateCodeToolStripMenuItem";
             resources.ApplyResources(this.generateCodeToolStripMenuItem, "generateCodeToolStripMenuItem");
             this.generateCodeToolStripMenuItem.Click += new System.EventHandler(this.generateCodeToolStripMenuItem_Click);

@@ -2,24 +2,22 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 
-using _3S.ElreVia.Controls.Controls;
-using _3S.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.Core.Objects;
 
-using _3S.ElreVia.Core;
-using _3S.ElreVia.LibraryManagerInterface;
+using PELTELOR.ElreVia.Core;
 
-using _3S.ElreVia.DeviceObject;
-using _3S.ElreVia.ImplementationObject;
-using _3S.ElreVia.POUObject;
-using _3S.ElreVia.Core.Views;
-using _3S.ElreVia.Engine;
-using _3S.ElreVia.Core.Commands;
-using _3S.ElreVia.Core.Components;
-using _3S.ElreVia.Core.LanguageModel;
-using _3S.ElreVia.EmbeddedRuntimeExtension.Data;
+using PELTELOR.ElreVia.DeviceObject;
+using PELTELOR.ElreVia.ImplementationObject;
+using PELTELOR.ElreVia.POUObject;
+using PELTELOR.ElreVia.Core.Views;
+using PELTELOR.ElreVia.Core.Commands;
+using PELTELOR.ElreVia.Core.Components;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.EmbeddedRuntimeExtension.Data;
 using System.Drawing.Drawing2D;
 
-namespace _3S.ElreVia.EmbeddedRuntimeExtension.POULocation
+namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 {
     [TypeGuid("{61BCEAA2-B152-41B4-8C49-A809A30F69BE}")]
     public partial class POUCodeLocEditor : UserControl, IEditor, IEditorView, IView
@@ -265,7 +263,7 @@ namespace _3S.ElreVia.EmbeddedRuntimeExtension.POULocation
             get
             {
                 return APEnvironment.Engine.ResourceManager.GetIcon(this.GetType(),
-                     "_3S.ElreVia.EmbeddedRuntimeExtension.Resources.POULoc_Small.ico");
+                     "PELTELOR.ElreVia.EmbeddedRuntimeExtension.Resources.POULoc_Small.ico");
             }
         }
 
@@ -296,15 +294,15 @@ namespace _3S.ElreVia.EmbeddedRuntimeExtension.POULocation
                 _undoManager.Redo();
         }
 
-        public _3S.ElreVia.Core.Views.DockingPosition DefaultDockingPosition
+        public PELTELOR.ElreVia.Core.Views.DockingPosition DefaultDockingPosition
         {
             // The editor can only float.
-            get { return _3S.ElreVia.Core.Views.DockingPosition.Floating; }
+            get { return PELTELOR.ElreVia.Core.Views.DockingPosition.Floating; }
         }
 
-        public _3S.ElreVia.Core.Views.DockingPosition PossibleDockingPositions
+        public PELTELOR.ElreVia.Core.Views.DockingPosition PossibleDockingPositions
         {
-            get { return _3S.ElreVia.Core.Views.DockingPosition.Floating; }
+            get { return PELTELOR.ElreVia.Core.Views.DockingPosition.Floating; }
         }
         #endregion
         #endregion
