@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.ApplicationObject;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.ComponentModel;
@@ -44,6 +49,31 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
             Program.Areas.AddRange(new DataSegmentFlags[] { DataSegmentFlags.Code | DataSegmentFlags.Data | DataSegmentFlags.Located, DataSegmentFlags.Code | DataSegmentFlags.Located, DataSegmentFlags.Code | DataSegmentFlags.Constant | DataSegmentFlags.Located, DataSegmentFlags.Data | DataSegmentFlags.Retain });
         }
 
+        /// <summary>
+        /// FB_A with its method M1, the interface I_Thing with Do, and FB_Lib with Run from the
+        /// library "Util, 1.0.0.0 (Acme)"; each unit with code.
+        /// </summary>
+        public void AddProgram()
+        {
+            FB_A = AddUnit("FB_A", Operator.FBType, null, "", 200);
+            M1 = AddUnit("M1", Operator.Method, FB_A, "", 50);
+            Signature itf = Program.AddSignature("I_Thing", Operator.Interface);
+            AddUnit("Do", Operator.Method, itf, "", 10);
+            FB_Lib = AddUnit("FB_Lib", Operator.FBType, null, "Util, 1.0.0.0 (Acme)", 300);
+            AddUnit("Run", Operator.Method, FB_Lib, "", 30);
+        }
+
+        public Signature FB_A;
+        public Signature M1;
+        public Signature FB_Lib;
+
+        public Signature AddUnit(string stName, Operator pouType, Signature parent, string stLibraryPath, long nCodeSize)
+        {
+            Signature sign = Program.AddSignature(stName, pouType, parent, stLibraryPath);
+            Program.AddCodeUnit(sign, nCodeSize);
+            return sign;
+        }
+
         public static T Get<T>()
         {
             return ComponentModel.Singleton.GetSharedInstance<T>();
@@ -76,6 +106,60 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
         public IEditorView Open(Guid objectGuid)
         {
             return Get<Frame>().OpenEditorView(Project.Handle, objectGuid);
+        }
+
+        public static TreeTableView Table(IEditorView view)
+        {
+            return view.Control.Controls.OfType<TreeTableView>().Single();
+        }
+
+        /// <summary>
+        /// The row of the table whose Items cell shows the name, searched through the whole tree.
+        /// </summary>
+        public static TreeTableViewNode Row(IEditorView view, string stName)
+        {
+            return Rows(Table(view).Nodes).First(node => Cell(node, 0) == stName);
+        }
+
+        private static IEnumerable<TreeTableViewNode> Rows(IEnumerable<TreeTableViewNode> nodes)
+        {
+            return nodes.SelectMany(node => new TreeTableViewNode[] { node }.Concat(Rows(node.Nodes)));
+        }
+
+        /// <summary>
+        /// The Items cells of all rows, top to bottom.
+        /// </summary>
+        public static void AssertRows(IEditorView view, params string[] astNames)
+        {
+            Assert.Equal(astNames, Rows(Table(view).Nodes).Select(node => Cell(node, 0)));
+        }
+
+        public static void AssertRow(IEditorView view, string stName, string stType, string stCurrent, string stConfigured, string stSize)
+        {
+            TreeTableViewNode node = Row(view, stName);
+            Assert.Equal(new string[] { stName, stType, stCurrent, stConfigured, stSize }, Enumerable.Range(0, 5).Select(i => Cell(node, i)));
+        }
+
+        /// <summary>
+        /// The text that the column's renderer shows in the row's cell.
+        /// </summary>
+        public static string Cell(TreeTableViewNode node, int nColumnIndex)
+        {
+            return node.View.Model.UnderlyingModel.GetColumn(nColumnIndex).Renderer.GetStringRepresentation(node, nColumnIndex);
+        }
+
+        /// <summary>
+        /// Double-clicks the row's Configured location cell and chooses the entry of the drop-down.
+        /// </summary>
+        public static void ChooseLocation(IEditorView view, string stName, string stChoice)
+        {
+            TreeTableViewNode node = Row(view, stName);
+            TreeTableView table = node.View;
+            Rectangle cell = node.GetBounds(3, CellBoundsPortion.Entire);
+            typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(table, new object[] { new MouseEventArgs(MouseButtons.Left, 2, cell.X + 2, cell.Y + 2, 0) });
+            ComboBox comboBox = table.Controls.OfType<ComboBox>().Single();
+            comboBox.SelectedIndex = comboBox.Items.IndexOf(stChoice);
         }
 
         public void Build()

@@ -68,14 +68,8 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
     public object Redo()
     {
       // The old value is taken again on every Redo, so Undo returns to the state just before the
-      // latest Redo.
-      _value_Old = _node.ConfiguredAreaIndex;
-      // A negative configured area index is stored as 0, so Undo writes 0 instead of the negative
-      // value.
-      if (_node.ConfiguredAreaIndex < 0)
-      {
-        _value_Old = 0;
-      }
+      // latest Redo. It is the cell value that SetValueUndoable reads (0 is the default location).
+      _value_Old = _node.GetValue(_nColumnIndex);
 
       _node.SetValueUndoable(_nColumnIndex, _value);
 
