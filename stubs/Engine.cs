@@ -175,6 +175,12 @@ namespace PELTELOR.ElreVia.Core.Commands
         /// </summary>
         public static readonly Guid GUID_CLEAN = new Guid("{83524479-d23b-4e4c-96f4-3e89898e7277}");
 
+        /// <summary>
+        /// The standard commands of the Edit menu, which the active view executes.
+        /// </summary>
+        public static readonly Guid GUID_EDIT_UNDO = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
+        public static readonly Guid GUID_EDIT_REDO = new Guid("{871B29A1-9E9F-47f9-A5CE-D56C40976743}");
+
         public ICommand GetCommand(Guid commandGuid)
         {
             if (commandGuid == GUID_CLEAN)
@@ -226,6 +232,8 @@ namespace PELTELOR.ElreVia.Core.Views
         void SetObject(int nProjectHandle, Guid objectGuid);
 
         void Reload();
+
+        void Save(bool bCommit);
     }
 
     public interface IEditorView : IView
@@ -272,6 +280,17 @@ namespace PELTELOR.ElreVia.Core.Views
             _liOpenViews.Add(entry);
             view.Control.Disposed += (sender, e) => _liOpenViews.Remove(entry);
             return view;
+        }
+
+        /// <summary>
+        /// Has every open editor save its pending changes into its object, as before a build.
+        /// </summary>
+        public void SaveEditors()
+        {
+            foreach (KeyValuePair<Guid, IEditorView> entry in _liOpenViews.ToArray())
+            {
+                entry.Value.Editor.Save(true);
+            }
         }
 
         public IEditorView[] GetEditorViews(IMetaObjectStub stub)

@@ -79,6 +79,11 @@ namespace PELTELOR.ElreVia.ApplicationObject
 
     public class ApplicationInfoProperty : IApplicationInfoObjectProperty
     {
+        /// <summary>
+        /// The property of the application's stub that holds this.
+        /// </summary>
+        public static readonly Guid GUID_PROPERTY = new Guid("{86B3EDF4-9DCC-4f07-85B0-CCB2D559C8B0}");
+
         public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
 
         public bool ContainsValue(string stName)
@@ -104,6 +109,11 @@ namespace PELTELOR.ElreVia.ProjectInfoObject
 
     public class ProjectInfoObject : HostObject, IProjectInfoObject
     {
+        /// <summary>
+        /// The fixed guid of the project's info object.
+        /// </summary>
+        public static readonly Guid GUID_OBJECT = new Guid("{11C0FC3A-9BCF-4dd8-AC38-EFB93363E521}");
+
         public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
 
         public bool ContainsValue(string stName)

@@ -335,13 +335,16 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
         }
 
         /// <summary>
-        /// Builds the application: every code unit is placed in the first area whose flags equal
+        /// Builds the application from what the open editors save: every code unit is placed in the first area whose flags equal
         /// the flags that the memory allocation callbacks answer, else in the default code area
         /// (the first area that holds code), and the global code reserve is posted as a build
-        /// message.
+        /// message that replaces the last build's.
         /// </summary>
         public void GenerateCode(Guid applicationGuid, bool b1, bool b2)
         {
+            MessageStorage storage = ComponentModelHost.Singleton.GetSharedInstance<MessageStorage>();
+            storage.ClearMessages(BuildMessageCategory.Singleton);
+            ComponentModelHost.Singleton.GetSharedInstance<Views.Frame>().SaveEditors();
             if (BeforeCompile != null)
             {
                 BeforeCompile(this, new CompileEventArgs(applicationGuid));
@@ -373,7 +376,6 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
             {
                 nReserve += callback.GlobalCodeReserve(context);
             }
-            MessageStorage storage = ComponentModelHost.Singleton.GetSharedInstance<MessageStorage>();
             storage.AddMessage(BuildMessageCategory.Singleton, new HostMessage(string.Format("Global code reserve: {0} bytes", nReserve), Severity.Information));
 
             if (AfterGenerateCode != null)

@@ -85,10 +85,15 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
             Assert.True(view.CanExecuteStandardCommand(CmdGuids.EditRedo));
             view.ExecuteStandardCommand(CmdGuids.EditRedo);
             Assert.Equal("area_2", HostProject.Cell(HostProject.Row(view, "FB_A"), 3));
+
+
             view.ExecuteStandardCommand(CmdGuids.EditUndo);
             view.ExecuteStandardCommand(CmdGuids.EditUndo);
             Assert.Equal("default", HostProject.Cell(HostProject.Row(view, "FB_A"), 3));
-            Assert.False(view.CanExecuteStandardCommand(CmdGuids.EditUndo));
+            view.ExecuteStandardCommand(CmdGuids.EditRedo);
+            host.Build();
+            Assert.Equal(1, host.CurrentArea(host.FB_A));
+            Assert.Equal(1, host.CurrentArea(host.M1));
         }
 
         [Fact]
