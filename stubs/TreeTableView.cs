@@ -242,6 +242,10 @@ namespace PELTELOR.ElreVia.Controls.Controls
             {
                 return;
             }
+            foreach (TreeTableViewNode hidden in _liRows)
+            {
+                hidden.RowIndex = -1;
+            }
             _liRows = new List<TreeTableViewNode>();
             AddVisibleRows(Nodes);
             _anColumnWidths = new int[ColumnCount];

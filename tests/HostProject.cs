@@ -29,8 +29,10 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
     {
         public readonly Project Project;
         public readonly Guid DeviceGuid;
+        public readonly Guid FolderGuid;
         public readonly Guid ApplicationGuid;
         public readonly ApplicationProgram Program;
+        public const string LIBRARY = "Util, 1.0.0.0 (Acme)";
         public readonly TargetSettings TargetSettings = new TargetSettings();
 
         public HostProject()
@@ -42,8 +44,8 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
             TargetSettings.Values["memory-layout\\code-segment-header-size"] = "112";
             Get<TargetSettingsManager>().SetTargetSettings(deviceId, TargetSettings);
             DeviceGuid = Objects.AddObject(Project.Handle, Guid.Empty, Guid.Empty, new DeviceObject.DeviceObject(deviceId), "Device");
-            Guid folderGuid = Objects.AddObject(Project.Handle, DeviceGuid, Guid.Empty, new FolderObject(), "Plc Logic");
-            ApplicationGuid = Objects.AddObject(Project.Handle, folderGuid, Guid.Empty, new ApplicationObject.ApplicationObject(), "Application");
+            FolderGuid = Objects.AddObject(Project.Handle, DeviceGuid, Guid.Empty, new FolderObject(), "Plc Logic");
+            ApplicationGuid = Objects.AddObject(Project.Handle, FolderGuid, Guid.Empty, new ApplicationObject.ApplicationObject(), "Application");
             Project.ActiveApplication = ApplicationGuid;
             Program = Get<LanguageModelManager>().GetProgram(ApplicationGuid);
             Program.Areas.AddRange(new DataSegmentFlags[] { DataSegmentFlags.Code | DataSegmentFlags.Data | DataSegmentFlags.Located, DataSegmentFlags.Code | DataSegmentFlags.Located, DataSegmentFlags.Code | DataSegmentFlags.Constant | DataSegmentFlags.Located, DataSegmentFlags.Data | DataSegmentFlags.Retain });
@@ -59,7 +61,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
             M1 = AddUnit("M1", Operator.Method, FB_A, "", 50);
             Signature itf = Program.AddSignature("I_Thing", Operator.Interface);
             AddUnit("Do", Operator.Method, itf, "", 10);
-            FB_Lib = AddUnit("FB_Lib", Operator.FBType, null, "Util, 1.0.0.0 (Acme)", 300);
+            FB_Lib = AddUnit("FB_Lib", Operator.FBType, null, LIBRARY, 300);
             AddUnit("Run", Operator.Method, FB_Lib, "", 30);
         }
 
@@ -114,7 +116,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
         }
 
         /// <summary>
-        /// The row of the table whose Items cell shows the name, searched through the whole tree.
+        /// The first row of the table whose Items cell shows the name, with every row expanded.
         /// </summary>
         public static TreeTableViewNode Row(IEditorView view, string stName)
         {
@@ -123,6 +125,10 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
 
         private static IEnumerable<TreeTableViewNode> Rows(IEnumerable<TreeTableViewNode> nodes)
         {
+            foreach (TreeTableViewNode node in nodes.ToArray())
+            {
+                node.Expand();
+            }
             return nodes.SelectMany(node => new TreeTableViewNode[] { node }.Concat(Rows(node.Nodes)));
         }
 
@@ -167,12 +173,17 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
             Get<LanguageModelManager>().GenerateCode(ApplicationGuid, false, false);
         }
 
+        public ICompileContext12 Context
+        {
+            get { return (ICompileContext12)Get<LanguageModelManager>().GetCompileContext(ApplicationGuid); }
+        }
+
         /// <summary>
-        /// The area that the build placed the signature's code in.
+        /// The area that the last build placed the signature's code in.
         /// </summary>
         public ushort CurrentArea(Signature sign)
         {
-            ICompileContext12 context = (ICompileContext12)Get<LanguageModelManager>().GetCompileContext(ApplicationGuid);
+            ICompileContext12 context = Context;
             return context.GetCompiledPOUsToCompileEx().Single(cpou => cpou.SignatureId == sign.Id).CompiledCode.Location.Area;
         }
     }
