@@ -159,13 +159,16 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
         /// </summary>
         public static void ChooseLocation(IEditorView view, string stName, string stChoice)
         {
-            TreeTableViewNode node = Row(view, stName);
-            TreeTableView table = node.View;
+            ComboBox comboBox = DoubleClickLocation(Row(view, stName)).Controls.OfType<ComboBox>().Single();
+            comboBox.SelectedIndex = comboBox.Items.IndexOf(stChoice);
+        }
+
+        public static TreeTableView DoubleClickLocation(TreeTableViewNode node)
+        {
             Rectangle cell = node.GetBounds(3, CellBoundsPortion.Entire);
             typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(table, new object[] { new MouseEventArgs(MouseButtons.Left, 2, cell.X + 2, cell.Y + 2, 0) });
-            ComboBox comboBox = table.Controls.OfType<ComboBox>().Single();
-            comboBox.SelectedIndex = comboBox.Items.IndexOf(stChoice);
+                .Invoke(node.View, new object[] { new MouseEventArgs(MouseButtons.Left, 2, cell.X + 2, cell.Y + 2, 0) });
+            return node.View;
         }
 
         public void Build()
