@@ -123,7 +123,7 @@ namespace PELTELOR.ElreVia.Core.ComponentModel
             }
         }
 
-        public Type[] FindTypes(Type typeAsked)
+        private Type[] FindTypes(Type typeAsked)
         {
             return Types.Where(type => typeAsked.IsAssignableFrom(type)).ToArray();
         }

@@ -60,9 +60,6 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
 
     public interface IToken
     {
-        TokenType Type { get; }
-
-        string Text { get; }
     }
 
     public interface IScanner
@@ -421,22 +418,13 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
                 {
                     return 0;
                 }
-                token = new Token(type, _stText.Substring(0, nLength));
+                token = new Token();
                 return nLength;
             }
         }
 
         private class Token : IToken
         {
-            public Token(TokenType type, string stText)
-            {
-                Type = type;
-                Text = stText;
-            }
-
-            public TokenType Type { get; private set; }
-
-            public string Text { get; private set; }
         }
 
         private class Area : IArea

@@ -9,8 +9,6 @@ namespace PELTELOR.ElreVia.Controls.Controls
 {
     public interface ITreeTableNode
     {
-        ITreeTableNode Parent { get; }
-
         int ChildCount { get; }
 
         bool HasChildren { get; }
@@ -26,20 +24,15 @@ namespace PELTELOR.ElreVia.Controls.Controls
         void SetValue(int nColumnIndex, object value);
     }
 
+    /// <summary>
+    /// Tells of a change of the model; the view lays out and repaints for any change, so it keeps no
+    /// detail of it.
+    /// </summary>
     public class TreeTableModelEventArgs : EventArgs
     {
         public TreeTableModelEventArgs(ITreeTableNode parentNode, int nIndex, ITreeTableNode node)
         {
-            ParentNode = parentNode;
-            Index = nIndex;
-            Node = node;
         }
-
-        public ITreeTableNode ParentNode { get; private set; }
-
-        public int Index { get; private set; }
-
-        public ITreeTableNode Node { get; private set; }
     }
 
     public enum CellBoundsPortion
@@ -51,8 +44,6 @@ namespace PELTELOR.ElreVia.Controls.Controls
     public interface ITreeTableViewRenderer
     {
         void DrawCell(TreeTableViewNode node, int nColumnIndex, Graphics g);
-
-        Rectangle GetEditableArea(TreeTableViewNode node, int nColumnIndex, Graphics g);
 
         int GetPreferredWidth(TreeTableViewNode node, int nColumnIndex, Graphics g);
 
@@ -72,15 +63,12 @@ namespace PELTELOR.ElreVia.Controls.Controls
         public TreeTableColumn(string stCaption, HorizontalAlignment alignment, ITreeTableViewRenderer renderer, ITreeTableViewEditor editor, bool bEditable)
         {
             Caption = stCaption;
-            Alignment = alignment;
             Renderer = renderer;
             Editor = editor;
             Editable = bEditable;
         }
 
         public string Caption { get; private set; }
-
-        public HorizontalAlignment Alignment { get; private set; }
 
         public ITreeTableViewRenderer Renderer { get; private set; }
 
@@ -177,11 +165,6 @@ namespace PELTELOR.ElreVia.Controls.Controls
         {
             public readonly List<ITreeTableNode> Children = new List<ITreeTableNode>();
 
-            public ITreeTableNode Parent
-            {
-                get { return null; }
-            }
-
             public int ChildCount
             {
                 get { return Children.Count; }
@@ -267,11 +250,6 @@ namespace PELTELOR.ElreVia.Controls.Controls
             {
                 g.DrawString(GetStringRepresentation(node, nColumnIndex), node.View.Font, brush, node.GetBounds(nColumnIndex, CellBoundsPortion.TextAndImage), STRING_FORMAT);
             }
-        }
-
-        public Rectangle GetEditableArea(TreeTableViewNode node, int nColumnIndex, Graphics g)
-        {
-            return node.GetBounds(nColumnIndex, CellBoundsPortion.TextAndImage);
         }
 
         public int GetPreferredWidth(TreeTableViewNode node, int nColumnIndex, Graphics g)

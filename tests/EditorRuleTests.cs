@@ -20,19 +20,11 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
             get { return HostProject.MessageTexts(POULocationMessageCategory.Singleton); }
         }
 
-        private static IEditorView BuiltEditor(HostProject host)
-        {
-            host.AddProgram();
-            IEditorView view = host.Open(host.AddPOULocation());
-            host.Build();
-            return view;
-        }
-
         [Fact]
         public void ReloadWarnsWhenTheCodeLiesInSeveralAreas()
         {
             HostProject host = new HostProject();
-            IEditorView view = BuiltEditor(host);
+            IEditorView view = host.OpenBuiltEditor();
             HostProject.ChooseLocation(view, "FB_A", "area_1");
             HostProject.ChooseLocation(view, "M1", "area_2");
 
@@ -46,7 +38,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
         public void ReloadWarnsOfARowThatNoLongerExistsAndDropsIt()
         {
             HostProject host = new HostProject();
-            IEditorView view = BuiltEditor(host);
+            IEditorView view = host.OpenBuiltEditor();
             HostProject.ChooseLocation(view, "FB_A", "area_1");
             host.Program.CodeUnits.RemoveAll(unit => unit.Key == host.FB_A || unit.Key == host.M1);
             host.Program.Signatures.RemoveAll(sign => sign == host.FB_A || sign == host.M1);
@@ -63,7 +55,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
         public void ReloadMovesARowToTheNewLibraryVersion()
         {
             HostProject host = new HostProject();
-            IEditorView view = BuiltEditor(host);
+            IEditorView view = host.OpenBuiltEditor();
             HostProject.ChooseLocation(view, "FB_Lib", "area_1");
             host.Build();
             host.FB_Lib.LibraryPath = "Util, 1.1.0.0 (Acme)";
@@ -124,7 +116,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
         public void DefaultTakesTheParentsAreaAndChildrenFollowTheirParent()
         {
             HostProject host = new HostProject();
-            IEditorView view = BuiltEditor(host);
+            IEditorView view = host.OpenBuiltEditor();
             HostProject.ChooseLocation(view, "FB_A", "area_1");
 
             HostProject.ChooseLocation(view, "M1", "default");
@@ -139,7 +131,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
         public void ChoosingTheAreaTheCodeLiesInWarnsOncePerReload()
         {
             HostProject host = new HostProject();
-            IEditorView view = BuiltEditor(host);
+            IEditorView view = host.OpenBuiltEditor();
 
             HostProject.ChooseLocation(view, "FB_A", "area_0");
             HostProject.ChooseLocation(view, "FB_Lib", "area_0");

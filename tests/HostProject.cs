@@ -171,6 +171,17 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
             return node.View;
         }
 
+        /// <summary>
+        /// The editor of a new POU location object on the built program of AddProgram.
+        /// </summary>
+        public IEditorView OpenBuiltEditor()
+        {
+            AddProgram();
+            IEditorView view = Open(AddPOULocation());
+            Build();
+            return view;
+        }
+
         public void Build()
         {
             Get<LanguageModelManager>().GenerateCode(ApplicationGuid, false, false);

@@ -73,9 +73,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
         public void UndoPutsBackTheLocationTheRowHadAndRedoTheNewOne()
         {
             HostProject host = new HostProject();
-            host.AddProgram();
-            IEditorView view = host.Open(host.AddPOULocation());
-            host.Build();
+            IEditorView view = host.OpenBuiltEditor();
             HostProject.ChooseLocation(view, "FB_A", "area_1");
             HostProject.ChooseLocation(view, "FB_A", "area_2");
 
@@ -116,9 +114,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
         public void BuildPlacesCodeInTheConfiguredArea()
         {
             HostProject host = new HostProject();
-            host.AddProgram();
-            IEditorView view = host.Open(host.AddPOULocation());
-            host.Build();
+            IEditorView view = host.OpenBuiltEditor();
             HostProject.ChooseLocation(view, "FB_A", "area_1");
 
             host.Build();
