@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -49,6 +50,30 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
             Assert.Contains("Device.Application: FB_A::M1 no longer exists; its configured location area_1 has been removed.", PouLocationMessages);
             host.Build();
             Assert.Empty(PouLocationMessages);
+        }
+
+        [Fact]
+        public void ReloadChecksOnlyItsOwnApplicationsRowsAndWarnsOfAUnitDeletedAfterAMatchingBuild()
+        {
+            HostProject host = new HostProject();
+            Guid otherGuid = HostProject.Objects.AddObject(host.Project.Handle, host.FolderGuid, Guid.Empty, new ApplicationObject.ApplicationObject(), "Other");
+            ApplicationProgram other = HostProject.Get<LanguageModelManager>().GetProgram(otherGuid);
+            other.Areas.AddRange(host.Program.Areas);
+            other.AddCodeUnit(other.AddSignature("FB_B", Operator.FBType, null, ""), 100);
+            IEditorView view = host.OpenBuiltEditor();
+            HostProject.Get<LanguageModelManager>().GenerateCode(otherGuid, false, false);
+            HostProject.ChooseLocation(view, "FB_B", "area_1");
+            HostProject.ChooseLocation(view, "FB_A", "area_1");
+
+            host.Build();
+
+            Assert.DoesNotContain(PouLocationMessages, stText => stText.Contains("no longer exists"));
+            HostProject.AssertRow(view, "FB_B", "FBType", "area_0", "area_1", "100");
+            host.Program.CodeUnits.RemoveAll(unit => unit.Key == host.FB_A || unit.Key == host.M1);
+            host.Program.Signatures.RemoveAll(sign => sign == host.FB_A || sign == host.M1);
+            host.Build();
+            Assert.Contains("Device.Application: FB_A no longer exists; its configured location area_1 has been removed.", PouLocationMessages);
+            HostProject.AssertRow(view, "FB_B", "FBType", "area_0", "area_1", "100");
         }
 
         [Fact]

@@ -575,7 +575,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 
         /// <summary>
         /// Rebuilds this root's subtree from the compile context, then matches the stored nodes in
-        /// liLocationChangedNodes against it. Afterwards the list holds only stored nodes that
+        /// liLocationChangedNodes against it. Afterwards the list holds, of this application, only stored nodes that
         /// matched a node in the new tree. Each stored node that matched nothing gets a "location
         /// lost" warning and is removed from the list.
         /// </summary>
@@ -584,6 +584,13 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
             foreach (ICompiledPOU4 cpou in cc.GetCompiledPOUsToCompileEx())
             {
                 CreateNodeFromCPOU(cc, cpou, guidApp, _undoManager);
+            }
+
+            // Only this application's stored nodes are matched and checked here; each reload starts them unclaimed.
+            foreach (POUCodeLocTreeTableNode node in liLocationChangedNodes)
+            {
+                if (node.AppGuid == guidApp)
+                    node._bIsUnclaimed = true;
             }
 
             // Runs only after every compiled unit has been added, so stored locations can be
@@ -599,7 +606,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 
             foreach (POUCodeLocTreeTableNode node in liLocationChangedNodes)
             {
-                if (node._bIsUnclaimed)
+                if (node._bIsUnclaimed && node.AppGuid == guidApp)
                 {
                     changedNodesToRemove.Add(node);
                 }
