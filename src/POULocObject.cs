@@ -133,9 +133,10 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension
         public void SetLocationChangedNodes(Guid DeviceGuid, LList<POUCodeLocTreeTableNode> liNodes)
         {
             // Replaces the stored list contents rather than the list instance, so earlier
-            // references see the new contents.
+            // references see the new contents. The nodes are copied first, because liNodes may be that list.
+            POUCodeLocTreeTableNode[] aNodes = liNodes.ToArray();
             _liCodeLocationChangedNodes.Clear();
-            _liCodeLocationChangedNodes.AddRange(liNodes);
+            _liCodeLocationChangedNodes.AddRange(aNodes);
             _DeviceGuid = DeviceGuid;
             return;
         }

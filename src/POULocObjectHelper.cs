@@ -197,7 +197,8 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension
                     }
                     // Only non-library implicit nodes match through the parent signature.
                     // Library-wide implicit nodes are handled by the path comparison below.
-                    if (parentSignatueFunctionOrProgram != null && node.Implicit && !node.IsLibrary && node.MatchesSignatureId(parentSignatueFunctionOrProgram))
+                    if (parentSignatueFunctionOrProgram != null && node.Implicit && !node.IsLibrary && node.MatchesSignatureId(parentSignatueFunctionOrProgram) &&
+                        node.ConfiguredAreaIndex < dataManager.AreaCount)
                     {
                         if (string.IsNullOrEmpty(compiledSignatureInterfaceLibraryPath))
                         {
@@ -206,14 +207,16 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension
                         bImplicitAreaFound = true;
                         tempImplicitFlags = dataManager.Areas[(int)node.ConfiguredAreaIndex].Flags;
                     }
-                    if (!string.IsNullOrEmpty(compiledSignatureInterfaceLibraryPath) && node.Implicit && node.IsLibrary && compiledSignatureInterfaceLibraryPath == node.SignatureLibraryPath)
+                    if (!string.IsNullOrEmpty(compiledSignatureInterfaceLibraryPath) && node.Implicit && node.IsLibrary && compiledSignatureInterfaceLibraryPath == node.SignatureLibraryPath &&
+                        node.ConfiguredAreaIndex < dataManager.AreaCount)
                     {
                         bLibImplicitAreaFound = true;
                         tempLibImplicitFlags = dataManager.Areas[(int)node.ConfiguredAreaIndex].Flags;
                     }
                     // All three operands are always evaluated. A system POU matches only a node
                     // with the same library path.
-                    if (node.IsSystemPOU & compiledSignatureIsSystemPOU & compiledSignatureInterfaceLibraryPath == node.SignatureLibraryPath)
+                    if (node.IsSystemPOU & compiledSignatureIsSystemPOU & compiledSignatureInterfaceLibraryPath == node.SignatureLibraryPath &&
+                        node.ConfiguredAreaIndex < dataManager.AreaCount)
                     {
                         bSystemPOUAreaFound = true;
                         tempSystemPOUFlags = dataManager.Areas[(int)node.ConfiguredAreaIndex].Flags;

@@ -54,6 +54,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
             IEditorView view = host.Open(host.AddPOULocation());
             host.Build();
             HostProject.ChooseLocation(view, "FB_A", "area_2");
+            HostProject.ChooseLocation(view, HostProject.LIBRARY, "area_2");
 
             HostProject.Get<LanguageModelManager>().GenerateCode(secondGuid, false, false);
             ICompileContext12 secondContext = (ICompileContext12)HostProject.Get<LanguageModelManager>().GetCompileContext(secondGuid);
@@ -64,6 +65,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
             host.Program.Areas.RemoveRange(2, 2);
             host.Build();
             Assert.Equal(0, host.CurrentArea(host.FB_A));
+            Assert.Equal(0, host.CurrentArea(host.FB_Lib));
         }
 
         [Theory]

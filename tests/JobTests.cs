@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.Core.ComponentModel;
 using PELTELOR.ElreVia.Core.Components;
+using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.Messages;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.Core.Views;
@@ -33,6 +34,9 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
         {
             HostProject host = new HostProject();
             host.AddProgram();
+            Signature fbLate = host.Program.AddSignature("FB_Late", Operator.FBType);
+            host.AddUnit("M2", Operator.Method, fbLate, "", 20);
+            host.Program.AddCodeUnit(fbLate, 100);
             IEditorView view = host.Open(host.AddPOULocation());
 
             HostProject.AssertRows(view, "Application");
@@ -43,8 +47,9 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
 
             Assert.Equal(new string[] { "Items", "Type", "Current location", "Configured location", "Code size" },
                 Enumerable.Range(0, 5).Select(i => HostProject.Table(view).Model.UnderlyingModel.GetColumn(i).Caption));
-            HostProject.AssertRows(view, "Application", "FB_A", "M1", "I_Thing", "Do", "Util, 1.0.0.0 (Acme)", "FB_Lib", "Run");
-            HostProject.AssertRow(view, "Application", "", "area_0", "default", "590");
+            HostProject.AssertRows(view, "Application", "FB_A", "M1", "FB_Late", "M2", "I_Thing", "Do", "Util, 1.0.0.0 (Acme)", "FB_Lib", "Run");
+            HostProject.AssertRow(view, "Application", "", "area_0", "default", "710");
+            HostProject.AssertRow(view, "FB_Late", "FBType", "area_0", "default", "120");
             HostProject.AssertRow(view, "FB_A", "FBType", "area_0", "default", "250");
             HostProject.AssertRow(view, "M1", "Method", "area_0", "default", "50");
             HostProject.AssertRow(view, "Util, 1.0.0.0 (Acme)", "Library", "area_0", "default", "330");
@@ -67,6 +72,9 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.Tests
             POULocObject stored = (POULocObject)HostProject.Objects.GetObjectToRead(host.Project.Handle, guid).Object;
             Assert.Equal(new string[] { "M1", "FB_A" }, stored.GetLocationChangedNodes(host.DeviceGuid).Select(node => node.Name));
             Assert.Equal(new uint[] { 1, 1 }, stored.GetLocationChangedNodes(host.DeviceGuid).Select(node => node.ConfiguredAreaIndex));
+
+            stored.SetLocationChangedNodes(host.DeviceGuid, stored.GetLocationChangedNodes(host.DeviceGuid));
+            Assert.Equal(new string[] { "M1", "FB_A" }, stored.GetLocationChangedNodes(host.DeviceGuid).Select(node => node.Name));
         }
 
         [Fact]

@@ -111,13 +111,13 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 
       var data = node.CellValues[nColumnIndex] as POUCodeLocNodeData;
       // The width is the icon plus 4 px, plus the regular prefix, plus the remainder measured in
-      // the bold font.
+      // the bold font. As in DrawCell, a non-bold entry is all regular prefix.
       var width = data.Icon.Width + 4;
       int bold;
       if (data.Bold)
         bold = data.Name.LastIndexOf('\\');
       else
-        bold = -1;
+        bold = data.Name.Length - 1;
       if (bold >= 0)
       {
         var name = data.Name.Substring(0, bold + 1);

@@ -211,8 +211,9 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 				RaiseColumnsChanged();
 
 			}
-			catch
+			catch (Exception e)
 			{
+				POULocationMessage.ShowMessage(e.Message, Severity.Error);
 			}
 		}
 

@@ -765,10 +765,21 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
                 configuredPOU = this;
             }
 
-            POUCodeLocTreeTableNode node = new POUCodeLocTreeTableNode(configuredPOU, sign, guidApp, undoManager);
-            node._uiSize = uiCodeSize;
+            // A class, FB or interface already has a node when one of its methods was compiled
+            // before it; that node is used, so the unit keeps one row and its methods' sizes.
+            POUCodeLocTreeTableNode node = null;
+            foreach (POUCodeLocTreeTableNode child in configuredPOU._Children)
+            {
+                if (child.MatchesSignatureId(sign))
+                    node = child;
+            }
+            if (node == null)
+            {
+                node = new POUCodeLocTreeTableNode(configuredPOU, sign, guidApp, undoManager);
+                configuredPOU._Children.Add(node);
+            }
+            node._uiSize += uiCodeSize;
             node.AddAreaIndex(usArea);
-            configuredPOU._Children.Add(node);
         }
 
         /// <summary>

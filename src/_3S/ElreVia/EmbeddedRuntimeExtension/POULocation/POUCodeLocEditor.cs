@@ -156,12 +156,18 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
             if(!_bSaveInProgess && _pouModel.IsModified)
             {
                 _bSaveInProgess = true;
-                // Write access to the object is obtained before the model stores its data into it.
-                this.GetObjectToModify();
-                _pouModel.Save(bCommit);
-                APEnvironment.ObjectMgr.SetObject(_metaObject, true, this.Editor);
-                GetObjectToRead();
-                _bSaveInProgess = false;
+                try
+                {
+                    // Write access to the object is obtained before the model stores its data into it.
+                    this.GetObjectToModify();
+                    _pouModel.Save(bCommit);
+                    APEnvironment.ObjectMgr.SetObject(_metaObject, true, this.Editor);
+                    GetObjectToRead();
+                }
+                finally
+                {
+                    _bSaveInProgess = false;
+                }
             }
         }
 
