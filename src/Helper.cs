@@ -57,8 +57,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension
                     // returned.
                     IMetaObject mo = APEnvironment.ObjectMgr.GetObjectToRead(nProjectHandle, DeviceGuid);
                     // A root object that is not a device also gives null, through the "as" cast.
-                    IDeviceObject dev = mo.Object as IDeviceObject;
-                    return dev;
+                    return mo.Object as IDeviceObject;
                 }
             }
             catch
@@ -154,16 +153,12 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension
                 IMetaObjectStub metaStubAppl = APEnvironment.ObjectMgr.GetMetaObjectStub(APEnvironment.Engine.Projects.PrimaryProject.Handle, AppGuid);
                 if (metaStubAppl != null)
                 {
-                    Guid guidParent = metaStubAppl.ParentObjectGuid;
                     IMetaObjectStub metaStubLang = APEnvironment.ObjectMgr.GetMetaObjectStub(APEnvironment.Engine.Projects.PrimaryProject.Handle, metaStubAppl.ParentObjectGuid);
                     if (metaStubLang != null)
                     {
-                        Guid guidDeviceFolder = metaStubLang.ParentObjectGuid;
                         IMetaObjectStub metaStubDev = APEnvironment.ObjectMgr.GetMetaObjectStub(APEnvironment.Engine.Projects.PrimaryProject.Handle, metaStubLang.ParentObjectGuid);
                         if (metaStubDev != null)
                         {
-                            Guid guidParentStubDev = metaStubDev.ParentObjectGuid;
-
                             // Scans the whole project for a child of the device, the application's
                             // grandparent, whose type name is exactly "POULocObject".
                             IGuidList objList = APEnvironment.ObjectMgr.GetAllObjects(APEnvironment.Engine.Projects.PrimaryProject.Handle);
@@ -172,7 +167,6 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension
                                 IMetaObjectStub metaStubPouCodeLoc = APEnvironment.ObjectMgr.GetMetaObjectStub(APEnvironment.Engine.Projects.PrimaryProject.Handle, obj);
                                 if (metaStubPouCodeLoc != null)
                                 {
-                                    Guid guidParentpouCode = metaStubPouCodeLoc.ParentObjectGuid;
                                     bool bAppLayerFound = metaStubPouCodeLoc.ParentObjectGuid == metaStubDev.ObjectGuid;
                                     // Matching by type name, not by type, means a renamed class
                                     // would no longer be found. The first match wins.

@@ -88,8 +88,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension
 
         public IObject Create()
         {
-            POULocObject newPOULocObject = new POULocObject();
-            return newPOULocObject;
+            return new POULocObject();
         }
 
         public void ObjectCreated(int nProjectHandle, Guid guidObject)
@@ -102,8 +101,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension
         /// </summary>
         public IObject Create(string[] stBatchArguments)
         {
-            IObject newObject = this.Create();
-            return newObject;
+            return this.Create();
         }
 
         public Type ObjectType

@@ -118,13 +118,6 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension
             {
                 _dictDevicePOULocObject.Add(DeviceGuid, liCodeLocationChangedNodes);
             }
-
-            int i = 1;
-            foreach (POULocation.POUCodeLocTreeTableNode o in liCodeLocationChangedNodes)
-            {
-                string dbgName = o.DebugName;
-                i++;
-            }
         }
 
         /// <summary>
@@ -156,8 +149,6 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension
             DataSegmentFlags tempSystemPOUFlags = 0;
 
             bool compiledSignatureIsSystemPOU = POULocation.POUCodeLocTreeTableNode.IsSystemPOUSignature(sign);
-
-            DataSegmentFlags systemPOUFlags = 0;
 
             ISignature parentSignatueFunctionOrProgram = null;
 

@@ -1,8 +1,3 @@
-using PELTELOR.ElreVia.Controls.Controls;
-using System;
-using System.Drawing;
-using System.Drawing.Text;
-
 namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 {
   using PELTELOR.ElreVia.Controls.Controls;

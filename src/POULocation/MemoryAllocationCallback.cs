@@ -215,7 +215,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
                         nMemoryReserve += sizeof(UInt16);
 
                         //String referencename name (OpSegmentSizeForString_new)
-                        nMemoryReserve += erExternalReferences[a].Name.ToCharArray().Length + 1;
+                        nMemoryReserve += erExternalReferences[a].Name.Length + 1;
                         AlignAreaReserve(ref nMemoryReserve);
                 }
                 #endregion
@@ -249,7 +249,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
                         stSignName = sign.LibraryPath + "." + stSignName;
                     }
 
-                    nMemoryReserve += stSignName.ToCharArray().Length + 1;
+                    nMemoryReserve += stSignName.Length + 1;
 
                     AlignAreaReserve(ref nMemoryReserve);
                 }

@@ -81,7 +81,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 			_ttv = ttv;
 			// The changed-location list is seeded from the saved object for this device, so
 			// earlier assignments survive reopening the editor.
-			POULocObject ob = (_editor.MetaObject.Object as POULocObject);
+			POULocObject ob = _editor.MetaObject.Object as POULocObject;
 			Guid guid = Helper.GetDeviceGuid(_editor.ProjectHandle, _editor.MetaObject.ObjectGuid);
 			_liLocationChangedNodes.AddRange(ob.GetLocationChangedNodes(guid));
 			this._undoManager = _undoManager;
@@ -237,7 +237,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 			for (int i = 0; i < UnderlyingModel.Sentinel.ChildCount; i++)
 			{
 				// sollte User POU Index sein
-				if ((UnderlyingModel.Sentinel.GetChild(i) as POUCodeLocTreeTableNode) == node)
+				if (UnderlyingModel.Sentinel.GetChild(i) == node)
 				{
 					return i;
 				}
@@ -381,9 +381,6 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 				if(!nodeparam.UseDefaultLocation)
 					_liLocationChangedNodes.Add(nodeparam);
 			}
-			int c = 0;
-			foreach (POUCodeLocTreeTableNode n in _liLocationChangedNodes)
-				c++;
 			// Root nodes have no parent, so the change is raised on the node itself with index 0.
 			if (nodeparam.Parent != null)
 				RaiseChanged(new TreeTableModelEventArgs(nodeparam.Parent, nodeparam.Parent.GetIndex(nodeparam), nodeparam));

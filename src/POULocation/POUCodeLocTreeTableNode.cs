@@ -703,7 +703,6 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
             if (cpou.CompiledCode.Location != null)
             {
                 usArea = cpou.CompiledCode.Location.Area;
-                Helper.GetFullSignatureDisplayName(cc, sign);
                 AddAreaIndex(usArea);
             }
             else
@@ -1035,7 +1034,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
                     // Stops without a warning only when the unit currently lies in exactly one
                     // area and that area equals the configured one. Multiple current areas, no
                     // current area or a different area all lead to the mismatch warning.
-                    if (liCurrentAreaIndex.Count == 1 && (liCurrentAreaIndex.Count != 1 || liCurrentAreaIndex[0] == changedNode.ConfiguredAreaIndex))
+                    if (liCurrentAreaIndex.Count == 1 && liCurrentAreaIndex[0] == changedNode.ConfiguredAreaIndex)
                         break;
                     string strName = LongDisplayName;
                     string deviceName = DeviceName;
