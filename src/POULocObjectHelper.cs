@@ -150,7 +150,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension
 
             bool compiledSignatureIsSystemPOU = POULocation.POUCodeLocTreeTableNode.IsSystemPOUSignature(sign);
 
-            ISignature parentSignatueFunctionOrProgram = null;
+            ISignature parentSign = null;
 
             string compiledSignatureInterfaceLibraryPath = "";
 
@@ -167,9 +167,9 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension
 
             
 
-            // Code nested under a function or program can inherit the area that was configured
+            // Code nested under a parent unit can inherit the area that was configured
             // implicitly for that parent.
-            parentSignatueFunctionOrProgram = comcon.GetSignatureById(sign.ParentSignatureId);
+            parentSign = comcon.GetSignatureById(sign.ParentSignatureId);
 
             foreach (POULocation.POUCodeLocTreeTableNode node in _dictDevicePOULocObject[guidDevice])
             {
@@ -188,12 +188,12 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension
                     }
                     // Only non-library implicit nodes match through the parent signature.
                     // Library-wide implicit nodes are handled by the path comparison below.
-                    if (parentSignatueFunctionOrProgram != null && node.Implicit && !node.IsLibrary && node.MatchesSignatureId(parentSignatueFunctionOrProgram) &&
+                    if (parentSign != null && node.Implicit && !node.IsLibrary && node.MatchesSignatureId(parentSign) &&
                         node.ConfiguredAreaIndex < dataManager.AreaCount)
                     {
                         if (string.IsNullOrEmpty(compiledSignatureInterfaceLibraryPath))
                         {
-                            compiledSignatureInterfaceLibraryPath = parentSignatueFunctionOrProgram.LibraryPath;
+                            compiledSignatureInterfaceLibraryPath = parentSign.LibraryPath;
                         }
                         bImplicitAreaFound = true;
                         tempImplicitFlags = dataManager.Areas[(int)node.ConfiguredAreaIndex].Flags;

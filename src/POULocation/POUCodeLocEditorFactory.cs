@@ -74,7 +74,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 		LList<POUCodeLocTreeTableNode> _liLocationChangedNodes = new LList<POUCodeLocTreeTableNode>();
 		private readonly string[] HEADINGS = new string[] { Resources.Headings_Items, Resources.Headings_Type, Resources.Headings_CurrentLocation, Resources.Headings_ConfiguredLocation, Resources.Headings_CodeSize};
 
-		public POUCodeLocEditorModel(POUCodeLocEditor Editor, TreeTableView ttv, IUndoManager4 _undoManager)
+		public POUCodeLocEditorModel(POUCodeLocEditor Editor, TreeTableView ttv, IUndoManager4 undoManager)
 			: base()
 		{
 			_editor = Editor;
@@ -84,7 +84,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 			POULocObject ob = _editor.MetaObject.Object as POULocObject;
 			Guid guid = Helper.GetDeviceGuid(_editor.ProjectHandle, _editor.MetaObject.ObjectGuid);
 			_liLocationChangedNodes.AddRange(ob.GetLocationChangedNodes(guid));
-			this._undoManager = _undoManager;
+			this._undoManager = undoManager;
 		}
 		public POUCodeLocEditor Editor
 		{
@@ -116,19 +116,19 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 				UnderlyingModel.ClearRootNodes();
 
 				bool bColumnsCreated = false;
-				foreach (IMetaObjectStub pou in Helper.GetAllApplicationsByDeviceMO(_editor.MetaObject.ParentObjectGuid))
+				foreach (IMetaObjectStub application in Helper.GetAllApplicationsByDeviceMO(_editor.MetaObject.ParentObjectGuid))
 				{
 					// Every root node here stands for an application, so the flag is always true
 					// at this point.
 					bool bModelIsPlcProject = true;
-					POUCodeLocTreeTableNode node = new POUCodeLocTreeTableNode(this, pou.Name, bModelIsPlcProject, pou.ObjectGuid, _undoManager);
-					ICompileContext12 cc = APEnvironment.LanguageModelMgr.GetCompileContext(pou.ObjectGuid) as ICompileContext12;
+					POUCodeLocTreeTableNode node = new POUCodeLocTreeTableNode(this, application.Name, bModelIsPlcProject, application.ObjectGuid, _undoManager);
+					ICompileContext12 cc = APEnvironment.LanguageModelMgr.GetCompileContext(application.ObjectGuid) as ICompileContext12;
 					// Without a compile context the application still appears as an empty root
 					// node, and an information message asks for code to be generated first.
 					if (cc == null)
 					{
 						UnderlyingModel.RemoveRootNode(node);
-						POULocationMessage.ShowMessage(String.Format(Resources.POULocObject_Info_GenerateCode, pou.Name), Severity.Information);
+						POULocationMessage.ShowMessage(String.Format(Resources.POULocObject_Info_GenerateCode, application.Name), Severity.Information);
 						UnderlyingModel.AddRootNode(node);
 						UnderlyingModel.RaiseStructureChanged(new TreeTableModelEventArgs(Sentinel, Sentinel.GetIndex(node), node));
 						continue;
@@ -184,7 +184,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
 
 
 						// model tree erstellen
-						node.CreateTree(cc, pou.ObjectGuid, _liLocationChangedNodes);
+						node.CreateTree(cc, application.ObjectGuid, _liLocationChangedNodes);
 						UnderlyingModel.AddRootNode(node);
 						UnderlyingModel.RaiseStructureChanged(new TreeTableModelEventArgs(Sentinel, Sentinel.GetIndex(node), node));
 					}

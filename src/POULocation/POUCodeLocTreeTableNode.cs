@@ -319,7 +319,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
         [DefaultDuplication(DuplicationMethod.ReferenceAlways)]
         [StorageDefaultValue(0u)]
         private uint _uiSize = 0;
-        public uint ulSize
+        public uint Size
         {
             get { return _uiSize; }
         }
@@ -1216,7 +1216,7 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
         /// </summary>
         public void SetValue(int nColumnIndex, object value)
         {
-            IUndoableAction A = new POUCodeLocTreeTableNodeAction_Set(this, nColumnIndex, value);
+            IUndoableAction action = new POUCodeLocTreeTableNodeAction_Set(this, nColumnIndex, value);
 
             if (_undoManager.InCompoundAction == false)
             {
@@ -1224,10 +1224,10 @@ namespace PELTELOR.ElreVia.EmbeddedRuntimeExtension.POULocation
                 _undoManager.BeginCompoundAction("All");
             }
 
-            _undoManager.AddAction(A);
+            _undoManager.AddAction(action);
             // The action is registered before Redo runs, so the change that Redo applies is the
             // one that undo reverts.
-            A.Redo();
+            action.Redo();
 
             if (bEntryNode == true)
             {
